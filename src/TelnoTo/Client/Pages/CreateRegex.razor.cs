@@ -5,6 +5,7 @@ using Blazorise;
 using Blazorise.DataGrid;
 using Microsoft.AspNetCore.Components;
 using System.Text.RegularExpressions;
+using Regex = System.Text.RegularExpressions.Regex;
 
 namespace TelnoTo.Client.Pages
 {

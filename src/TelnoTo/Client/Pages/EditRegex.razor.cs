@@ -8,9 +8,12 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
+using Regex = System.Text.RegularExpressions.Regex;
 
 namespace TelnoTo.Client.Pages
 {
+    using Validation = Blazorise.Validation;
+
     /// <summary>
     /// Only integer ids match this route, so a non-numeric segment never reaches this page.
     /// </summary>
