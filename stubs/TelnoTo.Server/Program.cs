@@ -11,6 +11,7 @@ app.UseBlazorFrameworkFiles();
 app.UseStaticFiles();
 
 app.MapSignIn();
+app.MapApi();
 
 app.MapFallbackToFile("index.html");
 

@@ -1,0 +1,56 @@
+// Part of the stand-in for the TelnoTo server: the in-memory store, loaded at start from the data
+// file. Patterns, fields and rules are kept flat and joined by their ids; writes change the store.
+using TelnoTo.Shared;
+using Regex = TelnoTo.Shared.Regex;
+
+namespace TelnoTo.Server
+{
+    public class Store
+    {
+        public List<Profile> Profiles { get; set; } = new();
+        public List<MetadataField> MetadataFields { get; set; } = new();
+        public List<Regex> Regexes { get; set; } = new();
+        public List<RegexField> RegexFields { get; set; } = new();
+        public List<RegexReplacementRule> RegexReplacementRules { get; set; } = new();
+
+        /// <summary>
+        /// Adds the new fields and rules (Id 0) of a pattern and updates the known ones; a null list
+        /// leaves what is stored as it is.
+        /// </summary>
+        public void SaveFields(int regexId, IEnumerable<RegexField> fields)
+        {
+            foreach (var field in fields ?? Enumerable.Empty<RegexField>())
+            {
+                var rules = field.RegexReplacementRules;
+                field.RegexId = regexId;
+                field.RegexReplacementRules = null;
+                field.Id = Save(RegexFields, field, field.Id, () => RegexFields.Select(f => f.Id));
+
+                foreach (var rule in rules ?? Enumerable.Empty<RegexReplacementRule>())
+                {
+                    rule.RegexFieldId = field.Id;
+                    rule.Id = Save(RegexReplacementRules, rule, rule.Id, () => RegexReplacementRules.Select(r => r.Id));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replaces the stored item with the same id, or adds the item under a new id when its id is
+        /// 0 or unknown, and returns its id.
+        /// </summary>
+        public static int Save<T>(List<T> items, T item, int id, Func<IEnumerable<int>> ids)
+        {
+            var index = id == 0 ? -1 : items.FindIndex(existing => (int)typeof(T).GetProperty("Id").GetValue(existing) == id);
+            if (index >= 0)
+            {
+                items[index] = item;
+                return id;
+            }
+
+            var newId = ids().DefaultIfEmpty().Max() + 1;
+            typeof(T).GetProperty("Id").SetValue(item, newId);
+            items.Add(item);
+            return newId;
+        }
+    }
+}
