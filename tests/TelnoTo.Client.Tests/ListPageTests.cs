@@ -1,0 +1,142 @@
+using Blazorise;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using TelnoTo.Client.Pages;
+using Xunit;
+
+namespace TelnoTo.Client.Tests
+{
+    public class ListPageTests : PageTestContext
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+
+        private IRenderedComponent<CustomerIndex> RenderCustomers()
+        {
+            var page = Render<CustomerIndex>();
+            page.WaitForAssertion(() => Assert.Equal(40, page.FindAll("tbody tr").Count), Wait);
+            return page;
+        }
+
+        private static AngleSharp.Dom.IElement Row(IRenderedComponent<IComponent> page, string text, string grid = "")
+            => page.FindAll($"{grid} tbody tr").First(row => row.TextContent.Contains(text));
+
+        [Fact]
+        public void Customers_ListsProfilesByName_WithDatabaseUploadServiceAndLogo()
+        {
+            var page = RenderCustomers();
+
+            var names = page.FindAll("tbody tr td:nth-child(2)").Select(cell => cell.TextContent.Trim()).ToList();
+            Assert.Equal(names.OrderBy(name => name), names);
+            var aalborg = Row(page, "Aalborg Utility");
+            Assert.Contains("StabiAalborg", aalborg.TextContent);
+            Assert.DoesNotContain("Database=", aalborg.TextContent);
+            Assert.Contains("aalborg-utility", aalborg.TextContent);
+            Assert.StartsWith("http://localhost/storage/logos/geodata?", aalborg.QuerySelector("img").GetAttribute("src"));
+            Assert.Contains("StabiEsbjerg", Row(page, "Esbjerg Utility").TextContent);
+            Assert.Equal("", Row(page, "Bergen Utility").QuerySelector("img").GetAttribute("src"));
+        }
+
+        [Fact]
+        public void Customers_ActionsShowTheReadOnlyNotice_EditOnlyOnceARowIsSelected()
+        {
+            var page = RenderCustomers();
+            var edit = () => page.FindAll("button").First(b => b.TextContent == "Edit");
+            Assert.True(edit().HasAttribute("disabled"));
+
+            page.FindAll("button").First(b => b.TextContent == "Add Profile").Click();
+            Assert.Equal("https://customer.company.example/", page.Find(".alert a").GetAttribute("href"));
+            page.Find(".alert .close").Click();
+            Assert.Empty(page.FindAll(".alert"));
+
+            Row(page, "Cork Utility").Click();
+            Assert.False(edit().HasAttribute("disabled"));
+            edit().Click();
+            Assert.Contains("read-only version", page.Find(".alert a").TextContent);
+        }
+
+        [Fact]
+        public void Customers_ArrowButton_OpensThePatternsOfItsProfile()
+        {
+            var page = RenderCustomers();
+
+            Row(page, "Cork Utility").QuerySelector("button").Click();
+
+            Assert.Equal("http://localhost/RegexIndex/3", Services.GetRequiredService<NavigationManager>().Uri);
+        }
+
+        [Fact]
+        public void PatternList_ShowsTheRouteProfilesPatterns_AndThoseOfTheProfileSelectedNext()
+        {
+            var page = Render<ListRegex>(parameters => parameters.Add(p => p.ProfileId, 1));
+            page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
+
+            Assert.Contains("Area folder", page.Markup);
+            Assert.Contains("Aalborg Utility", page.Find(".profile-datagrid tr.table-active").TextContent);
+            JSInterop.VerifyInvoke("SetProfileDataGridIndexOnListRegexView");
+
+            Row(page, "Bergen Utility", ".profile-datagrid").Click();
+            page.WaitForAssertion(() => Assert.Contains("Bergen sheets", page.Markup), Wait);
+            Assert.DoesNotContain("Drawing file name", page.Markup);
+
+            Row(page, "Dresden Utility", ".profile-datagrid").Click();
+            page.WaitForAssertion(() => Assert.Contains("No regexes are found!", page.Markup), Wait);
+        }
+
+        [Fact]
+        public async Task PatternList_ActiveBox_StoresTheChange_AndKeepsTheFields()
+        {
+            var page = Render<ListRegex>(parameters => parameters.Add(p => p.ProfileId, 1));
+            page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
+
+            var row = Row(page, "Drawing file name", "table:not(.profile-datagrid)");
+            row.Click();
+            row.QuerySelector("input[type=checkbox]").Change(false);
+
+            var stored = await Eventually(() => Regexes.GetWithRegexFieldsAndReplacementRules(1), regex => !regex.IsActive);
+            Assert.False(stored.IsActive);
+            Assert.Equal(new[] { "Drawing", "Revision" }, stored.RegexFields.Select(field => field.Name));
+            Assert.Equal("^0+", stored.RegexFields.First().RegexReplacementRules.Single().OldValue);
+        }
+
+        private static (ValidationStatus, string) Check(Action<ValidatorEventArgs> validator, string value)
+        {
+            var args = new ValidatorEventArgs(value);
+            validator(args);
+            return (args.Status, args.Status == ValidationStatus.Error ? args.ErrorText : null);
+        }
+
+        [Fact]
+        public void ValidateName_NeedsANewShortPlainName()
+        {
+            var page = RenderCustomers().Instance;
+
+            Assert.Equal((ValidationStatus.Error, "Name has to be provided"), Check(page.ValidateName, ""));
+            Assert.Equal((ValidationStatus.Error, "This name already exist"), Check(page.ValidateName, "aalborg utility"));
+            Assert.Equal((ValidationStatus.Error, "Name cannot contain any special characters"), Check(page.ValidateName, "New/Customer"));
+            Assert.Equal((ValidationStatus.Error, "Name length should be between 1 and 64 characters"), Check(page.ValidateName, new string('a', 65)));
+            Assert.Equal((ValidationStatus.Success, null), Check(page.ValidateName, "New Customer_2"));
+        }
+
+        [Fact]
+        public void ValidateUnc_NeedsADriveOrNetworkPathOutsideOtherProfiles()
+        {
+            var page = RenderCustomers().Instance;
+
+            Assert.Equal((ValidationStatus.Error, "UNC path should have local or network path format."), Check(page.ValidateUnc, "customers/new"));
+            Assert.Equal((ValidationStatus.Error, "UNC path has to be unique and must not be part of an existing profile."), Check(page.ValidateUnc, @"\\fs01\customers\aalborg\north"));
+            Assert.Equal((ValidationStatus.Success, null), Check(page.ValidateUnc, @"\\fs01\customers\aalborgnorth"));
+            Assert.Equal((ValidationStatus.Success, null), Check(page.ValidateUnc, @"D:\customers\new"));
+        }
+
+        [Fact]
+        public void ValidateStabiAndEmail_NeedAConnectionStringOrHost_AndAnAddress()
+        {
+            Assert.Equal((ValidationStatus.Success, null), Check(CustomerIndex.ValidateStabi, "Server=sql01;Database=StabiNew;User Id=reader;"));
+            Assert.Equal((ValidationStatus.Success, null), Check(CustomerIndex.ValidateStabi, "https://kv-ab-customer.vault.example/secrets/StabiNew/1"));
+            Assert.Equal((ValidationStatus.Error, "You have to provide Database Connection string or KeyVault URL."), Check(CustomerIndex.ValidateStabi, "no database"));
+            Assert.Equal((ValidationStatus.Success, null), Check(CustomerIndex.ValidateEmail, "asbuilt@new.example"));
+            Assert.Equal((ValidationStatus.Error, "Please insert a valid email."), Check(CustomerIndex.ValidateEmail, "asbuilt at new"));
+        }
+    }
+}
