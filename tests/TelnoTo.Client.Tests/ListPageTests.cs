@@ -38,35 +38,35 @@ namespace TelnoTo.Client.Tests
         }
 
         [Fact]
-        public void Customers_ActionsShowTheReadOnlyNotice_EditOnlyOnceARowIsSelected()
+        public async Task Customers_ActionsShowTheReadOnlyNotice_EditOnlyOnceARowIsSelected()
         {
             var page = RenderCustomers();
             var edit = () => page.FindAll("button").First(b => b.TextContent == "Edit");
             Assert.True(edit().HasAttribute("disabled"));
 
-            page.FindAll("button").First(b => b.TextContent == "Add Profile").Click();
+            await Click(page.FindAll("button").First(b => b.TextContent == "Add Profile"));
             Assert.Equal("https://customer.company.example/", page.Find(".alert a").GetAttribute("href"));
-            page.Find(".alert .close").Click();
+            await Click(page.Find(".alert .close"));
             Assert.Empty(page.FindAll(".alert"));
 
-            Row(page, "Cork Utility").Click();
+            await Click(Row(page, "Cork Utility"));
             Assert.False(edit().HasAttribute("disabled"));
-            edit().Click();
+            await Click(edit());
             Assert.Contains("read-only version", page.Find(".alert a").TextContent);
         }
 
         [Fact]
-        public void Customers_ArrowButton_OpensThePatternsOfItsProfile()
+        public async Task Customers_ArrowButton_OpensThePatternsOfItsProfile()
         {
             var page = RenderCustomers();
 
-            Row(page, "Cork Utility").QuerySelector("button").Click();
+            await Click(Row(page, "Cork Utility").QuerySelector("button"));
 
             Assert.Equal("http://localhost/RegexIndex/3", Services.GetRequiredService<NavigationManager>().Uri);
         }
 
         [Fact]
-        public void PatternList_ShowsTheRouteProfilesPatterns_AndThoseOfTheProfileSelectedNext()
+        public async Task PatternList_ShowsTheRouteProfilesPatterns_AndThoseOfTheProfileSelectedNext()
         {
             var page = Render<ListRegex>(parameters => parameters.Add(p => p.ProfileId, 1));
             page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
@@ -75,11 +75,11 @@ namespace TelnoTo.Client.Tests
             Assert.Contains("Aalborg Utility", page.Find(".profile-datagrid tr.table-active").TextContent);
             JSInterop.VerifyInvoke("SetProfileDataGridIndexOnListRegexView");
 
-            Row(page, "Bergen Utility", ".profile-datagrid").Click();
+            await Click(Row(page, "Bergen Utility", ".profile-datagrid"));
             page.WaitForAssertion(() => Assert.Contains("Bergen sheets", page.Markup), Wait);
             Assert.DoesNotContain("Drawing file name", page.Markup);
 
-            Row(page, "Dresden Utility", ".profile-datagrid").Click();
+            await Click(Row(page, "Dresden Utility", ".profile-datagrid"));
             page.WaitForAssertion(() => Assert.Contains("No regexes are found!", page.Markup), Wait);
         }
 
@@ -90,8 +90,8 @@ namespace TelnoTo.Client.Tests
             page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
 
             var row = Row(page, "Drawing file name", "table:not(.profile-datagrid)");
-            row.Click();
-            row.QuerySelector("input[type=checkbox]").Change(false);
+            await Click(row);
+            await Choose(row.QuerySelector("input[type=checkbox]"), false);
 
             var stored = await Eventually(() => Regexes.GetWithRegexFieldsAndReplacementRules(1), regex => !regex.IsActive);
             Assert.False(stored.IsActive);

@@ -1,6 +1,9 @@
+using AngleSharp.Dom;
 using AutoMapper;
 using Blazorise;
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,6 +40,12 @@ namespace TelnoTo.Client.Tests
 
         protected ProfileService Profiles => Services.GetRequiredService<ProfileService>();
         protected RegexService Regexes => Services.GetRequiredService<RegexService>();
+
+        // Events are awaited through the renderer, so that a render still running from a page's
+        // load is finished before the event is handled.
+        protected static Task Click(IElement element) => element.ClickAsync(new MouseEventArgs());
+        protected static Task Type(IElement element, string text) => element.InputAsync(new ChangeEventArgs { Value = text });
+        protected static Task Choose(IElement element, object value) => element.ChangeAsync(new ChangeEventArgs { Value = value });
 
         /// <summary>
         /// Reads until the answer is as expected or five seconds have passed, for writes that the

@@ -53,7 +53,7 @@ namespace TelnoTo.Client.Pages
                 // trailing dollar signs so both parse to group 2. Non-numeric text throws and
                 // yields an empty preview.
                 int capturingGroupNumber = int.Parse(regexField.CapturingGroup.Trim('$'));
-                string? preview = Regex.Match(regexModel.MatchSample, regexModel.MatchExpression).Groups[capturingGroupNumber].Value;
+                string? preview = Regex.Match(regexModel.MatchSample, regexModel.MatchExpression, regexModel.CaseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase).Groups[capturingGroupNumber].Value;
                 // Active rules apply in list order, each on the previous result, so reordering
                 // rules changes the output.
                 foreach (RegexReplacementRuleModel regexReplacementRule in regexField.RegexReplacementRules.Where(rr => rr.IsActive))

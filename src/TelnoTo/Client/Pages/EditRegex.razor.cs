@@ -77,7 +77,7 @@ namespace TelnoTo.Client.Pages
                 int capturingGroup = int.Parse(regexField.CapturingGroup.Trim('$'));
                 // A group number past the pattern's group count, or a pattern that does not match,
                 // yields an unsuccessful group whose Value is empty rather than an exception.
-                string result = Regex.Match(regexModel.MatchSample, regexModel.MatchExpression).Groups[capturingGroup].Value;
+                string result = Regex.Match(regexModel.MatchSample, regexModel.MatchExpression, regexModel.CaseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase).Groups[capturingGroup].Value;
 
                 // Rules apply in their list order and each one's output feeds the next, so
                 // reordering rules can change the result. Inactive rules are skipped.
@@ -281,7 +281,7 @@ namespace TelnoTo.Client.Pages
                 fieldBuilder.AddAttribute(20, "ChildContent", (RenderFragment)(bodyBuilder =>
                 {
                     bodyBuilder.OpenComponent<Check<bool>>(21);
-                    // Disabled like Active. Note that GetPreview does not read this flag.
+                    // Disabled like Active.
                     bodyBuilder.AddAttribute(22, "Disabled", true);
                     bodyBuilder.AddAttribute(23, "Checked", regexModel.CaseSensitive);
                     bodyBuilder.AddAttribute(24, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => regexModel.CaseSensitive = value));
