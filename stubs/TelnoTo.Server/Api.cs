@@ -25,7 +25,11 @@ namespace TelnoTo.Server
 
             app.MapPost("/Profiles/", (Profile profile) =>
             {
-                lock (gate) Store.Save(store.Profiles, profile, 0, () => store.Profiles.Select(p => p.Id));
+                lock (gate)
+                {
+                    profile.Id = 0;
+                    Store.Save(store.Profiles, profile);
+                }
                 return profile;
             });
 
@@ -36,7 +40,7 @@ namespace TelnoTo.Server
                     if (!store.Profiles.Any(p => p.Id == id))
                         return Results.NotFound();
                     profile.Id = id;
-                    Store.Save(store.Profiles, profile, id, null);
+                    Store.Save(store.Profiles, profile);
                 }
                 return Results.NoContent();
             });
@@ -47,7 +51,7 @@ namespace TelnoTo.Server
             app.MapGet("/Profiles/GetAllLogos", () =>
                 Directory.Exists(logoFolder) ? Directory.GetFiles(logoFolder).Select(Path.GetFileNameWithoutExtension) : Enumerable.Empty<string>());
 
-            app.MapGet("/Profiles/GetCustomerStorageUri", (HttpRequest request) => $"{request.Scheme}://{request.Host}{request.PathBase}/storage");
+            app.MapGet("/Profiles/GetCustomerStorageUri", (HttpRequest request) => $"{SignIn.Origin(request)}/storage");
 
             app.MapGet("/storage/logos/{supplier}", (string supplier) =>
                 Directory.Exists(logoFolder) && Directory.GetFiles(logoFolder, supplier + ".*").FirstOrDefault() is { } file
@@ -67,7 +71,8 @@ namespace TelnoTo.Server
                 {
                     var fields = regex.RegexFields;
                     regex.RegexFields = null;
-                    Store.Save(store.Regexes, regex, 0, () => store.Regexes.Select(r => r.Id));
+                    regex.Id = 0;
+                    Store.Save(store.Regexes, regex);
                     store.SaveFields(regex.Id, fields);
                 }
                 return Results.Created($"/Regexes/{regex.Id}", regex);
@@ -82,7 +87,7 @@ namespace TelnoTo.Server
                     var fields = regex.RegexFields;
                     regex.Id = id;
                     regex.RegexFields = null;
-                    Store.Save(store.Regexes, regex, id, null);
+                    Store.Save(store.Regexes, regex);
                     store.SaveFields(id, fields);
                 }
                 return Results.NoContent();

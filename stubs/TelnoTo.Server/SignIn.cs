@@ -92,7 +92,7 @@ namespace TelnoTo.Server
             });
         }
 
-        private static string Origin(HttpRequest request) => $"{request.Scheme}://{request.Host}{request.PathBase}";
+        public static string Origin(HttpRequest request) => $"{request.Scheme}://{request.Host}{request.PathBase}";
 
         private static string Encode(object value) => WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(value)));
     }

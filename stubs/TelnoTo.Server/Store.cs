@@ -24,12 +24,12 @@ namespace TelnoTo.Server
                 var rules = field.RegexReplacementRules;
                 field.RegexId = regexId;
                 field.RegexReplacementRules = null;
-                field.Id = Save(RegexFields, field, field.Id, () => RegexFields.Select(f => f.Id));
+                Save(RegexFields, field);
 
                 foreach (var rule in rules ?? Enumerable.Empty<RegexReplacementRule>())
                 {
                     rule.RegexFieldId = field.Id;
-                    rule.Id = Save(RegexReplacementRules, rule, rule.Id, () => RegexReplacementRules.Select(r => r.Id));
+                    Save(RegexReplacementRules, rule);
                 }
             }
         }
@@ -38,17 +38,21 @@ namespace TelnoTo.Server
         /// Replaces the stored item with the same id, or adds the item under a new id when its id is
         /// 0 or unknown, and returns its id.
         /// </summary>
-        public static int Save<T>(List<T> items, T item, int id, Func<IEnumerable<int>> ids)
+        public static int Save<T>(List<T> items, T item)
         {
-            var index = id == 0 ? -1 : items.FindIndex(existing => (int)typeof(T).GetProperty("Id").GetValue(existing) == id);
+            var idProperty = typeof(T).GetProperty("Id");
+            int IdOf(T existing) => (int)idProperty.GetValue(existing);
+
+            var id = IdOf(item);
+            var index = id == 0 ? -1 : items.FindIndex(existing => IdOf(existing) == id);
             if (index >= 0)
             {
                 items[index] = item;
                 return id;
             }
 
-            var newId = ids().DefaultIfEmpty().Max() + 1;
-            typeof(T).GetProperty("Id").SetValue(item, newId);
+            var newId = items.Select(IdOf).DefaultIfEmpty().Max() + 1;
+            idProperty.SetValue(item, newId);
             items.Add(item);
             return newId;
         }
