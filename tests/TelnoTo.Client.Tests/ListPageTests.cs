@@ -1,7 +1,9 @@
 using Blazorise;
+using Blazorise.DataGrid;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using TelnoTo.Client.Models;
 using TelnoTo.Client.Pages;
 using Xunit;
 
@@ -97,6 +99,65 @@ namespace TelnoTo.Client.Tests
             Assert.False(stored.IsActive);
             Assert.Equal(new[] { "Drawing", "Revision" }, stored.RegexFields.Select(field => field.Name));
             Assert.Equal("^0+", stored.RegexFields.First().RegexReplacementRules.Single().OldValue);
+        }
+
+        [Fact]
+        public async Task PatternList_ActionsShowTheReadOnlyNotice_EditAndDeleteOnlyOnceAPatternIsSelected()
+        {
+            var page = Render<ListRegex>(parameters => parameters.Add(p => p.ProfileId, 1));
+            page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
+            var button = (string text) => page.FindAll("button").First(b => b.TextContent == text);
+            Assert.True(button("Edit").HasAttribute("disabled"));
+            Assert.True(button("Delete").HasAttribute("disabled"));
+
+            await Click(button("Add"));
+            Assert.Contains("read-only version", page.Find(".alert a").TextContent);
+
+            await Click(Row(page, "Drawing file name", "table:not(.profile-datagrid)"));
+            foreach (var action in new[] { "Edit", "Delete", "View Changes" })
+            {
+                await Click(page.Find(".alert .close"));
+                Assert.Empty(page.FindAll(".alert"));
+                await Click(button(action));
+                Assert.Contains("read-only version", page.Find(".alert a").TextContent);
+            }
+            Assert.True(button("Update").HasAttribute("disabled"));
+        }
+
+        /// <summary>Reaches the protected handler that the grid's RowUpdated calls.</summary>
+        private class EditableCustomerIndex : CustomerIndex
+        {
+            public Task Update(SavedRowItem<ProfileModel, Dictionary<string, object>> savedProfile) => UpdateProfile(savedProfile);
+        }
+
+        /// <summary>The edit row's values, as the grid hands them on: every column but Id.</summary>
+        private static Dictionary<string, object> RowValues(ProfileModel profile)
+            => typeof(ProfileModel).GetProperties().Where(p => p.Name != nameof(ProfileModel.Id)).ToDictionary(p => p.Name, p => p.GetValue(profile));
+
+        [Fact]
+        public async Task ProfileGridHandlers_NormaliseTheName_AndStoreInsertsAndUpdatesTrimmed()
+        {
+            var page = Render<EditableCustomerIndex>();
+            page.WaitForAssertion(() => Assert.Equal(40, page.FindAll("tbody tr").Count), Wait);
+            var customers = page.Instance;
+
+            var values = RowValues(new ProfileModel { Name = "Nuuk Utility" });
+            await page.InvokeAsync(() => customers.OnNameChanged(new CellEditContext(values, nameof(ProfileModel.Name))));
+            page.WaitForAssertion(() => Assert.Equal("nuuk-utility",
+                customers.GetUploadServiceName(new CellEditContext(values, nameof(ProfileModel.UploadService)))), Wait);
+
+            var nuuk = new ProfileModel { Name = " Nuuk Utility ", UncNetworkPath = @" \\fs01\customers\nuuk ", Email = " asbuilt@nuuk.example " };
+            await page.InvokeAsync(() => customers.InsertProfile(new(nuuk, RowValues(nuuk))));
+            var stored = (await Profiles.GetAll()).Single(p => p.Name == "Nuuk Utility");
+            Assert.Equal((@"\\fs01\customers\nuuk", "asbuilt@nuuk.example"), (stored.UncNetworkPath, stored.Email));
+
+            var cork = await Profiles.Get(3);
+            var edited = RowValues(cork);
+            edited[nameof(ProfileModel.ProjectLeader)] = " Leader Nuuk ";
+            edited[nameof(ProfileModel.Description)] = " Harbour drawings ";
+            await page.InvokeAsync(() => customers.Update(new(cork, edited)));
+            var updated = await Profiles.Get(3);
+            Assert.Equal(("Cork Utility", "Leader Nuuk", "Harbour drawings"), (updated.Name, updated.ProjectLeader, updated.Description));
         }
 
         private static (ValidationStatus, string) Check(Action<ValidatorEventArgs> validator, string value)
