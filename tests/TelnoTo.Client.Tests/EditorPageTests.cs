@@ -15,9 +15,6 @@ namespace TelnoTo.Client.Tests
 
         private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
 
-        private static IElement Button(IRenderedComponent<IComponent> page, string text, string scope = "")
-            => page.FindAll($"{scope} button").Last(button => button.TextContent == text);
-
         private IRenderedComponent<CreateRegex> RenderCreate()
         {
             var page = Render<CreateRegex>(parameters => parameters.Add(p => p.ProfileId, 2));

@@ -13,9 +13,9 @@ namespace TelnoTo.Client.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
-        private IRenderedComponent<CustomerIndex> RenderCustomers()
+        private IRenderedComponent<TPage> RenderCustomers<TPage>() where TPage : CustomerIndex
         {
-            var page = Render<CustomerIndex>();
+            var page = Render<TPage>();
             page.WaitForAssertion(() => Assert.Equal(40, page.FindAll("tbody tr").Count), Wait);
             return page;
         }
@@ -26,7 +26,7 @@ namespace TelnoTo.Client.Tests
         [Fact]
         public void Customers_ListsProfilesByName_WithDatabaseUploadServiceAndLogo()
         {
-            var page = RenderCustomers();
+            var page = RenderCustomers<CustomerIndex>();
 
             var names = page.FindAll("tbody tr td:nth-child(2)").Select(cell => cell.TextContent.Trim()).ToList();
             Assert.Equal(names.OrderBy(name => name), names);
@@ -42,25 +42,24 @@ namespace TelnoTo.Client.Tests
         [Fact]
         public async Task Customers_ActionsShowTheReadOnlyNotice_EditOnlyOnceARowIsSelected()
         {
-            var page = RenderCustomers();
-            var edit = () => page.FindAll("button").First(b => b.TextContent == "Edit");
-            Assert.True(edit().HasAttribute("disabled"));
+            var page = RenderCustomers<CustomerIndex>();
+            Assert.True(Button(page, "Edit").HasAttribute("disabled"));
 
-            await Click(page.FindAll("button").First(b => b.TextContent == "Add Profile"));
+            await Click(Button(page, "Add Profile"));
             Assert.Equal("https://customer.company.example/", page.Find(".alert a").GetAttribute("href"));
             await Click(page.Find(".alert .close"));
             Assert.Empty(page.FindAll(".alert"));
 
             await Click(Row(page, "Cork Utility"));
-            Assert.False(edit().HasAttribute("disabled"));
-            await Click(edit());
+            Assert.False(Button(page, "Edit").HasAttribute("disabled"));
+            await Click(Button(page, "Edit"));
             Assert.Contains("read-only version", page.Find(".alert a").TextContent);
         }
 
         [Fact]
         public async Task Customers_ArrowButton_OpensThePatternsOfItsProfile()
         {
-            var page = RenderCustomers();
+            var page = RenderCustomers<CustomerIndex>();
 
             await Click(Row(page, "Cork Utility").QuerySelector("button"));
 
@@ -106,11 +105,10 @@ namespace TelnoTo.Client.Tests
         {
             var page = Render<ListRegex>(parameters => parameters.Add(p => p.ProfileId, 1));
             page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
-            var button = (string text) => page.FindAll("button").First(b => b.TextContent == text);
-            Assert.True(button("Edit").HasAttribute("disabled"));
-            Assert.True(button("Delete").HasAttribute("disabled"));
+            Assert.True(Button(page, "Edit").HasAttribute("disabled"));
+            Assert.True(Button(page, "Delete").HasAttribute("disabled"));
 
-            await Click(button("Add"));
+            await Click(Button(page, "Add"));
             Assert.Contains("read-only version", page.Find(".alert a").TextContent);
 
             await Click(Row(page, "Drawing file name", "table:not(.profile-datagrid)"));
@@ -118,10 +116,10 @@ namespace TelnoTo.Client.Tests
             {
                 await Click(page.Find(".alert .close"));
                 Assert.Empty(page.FindAll(".alert"));
-                await Click(button(action));
+                await Click(Button(page, action));
                 Assert.Contains("read-only version", page.Find(".alert a").TextContent);
             }
-            Assert.True(button("Update").HasAttribute("disabled"));
+            Assert.True(Button(page, "Update").HasAttribute("disabled"));
         }
 
         /// <summary>Reaches the protected handler that the grid's RowUpdated calls.</summary>
@@ -137,8 +135,7 @@ namespace TelnoTo.Client.Tests
         [Fact]
         public async Task ProfileGridHandlers_NormaliseTheName_AndStoreInsertsAndUpdatesTrimmed()
         {
-            var page = Render<EditableCustomerIndex>();
-            page.WaitForAssertion(() => Assert.Equal(40, page.FindAll("tbody tr").Count), Wait);
+            var page = RenderCustomers<EditableCustomerIndex>();
             var customers = page.Instance;
 
             var values = RowValues(new ProfileModel { Name = "Nuuk Utility" });
@@ -170,7 +167,7 @@ namespace TelnoTo.Client.Tests
         [Fact]
         public void ValidateName_NeedsANewShortPlainName()
         {
-            var page = RenderCustomers().Instance;
+            var page = RenderCustomers<CustomerIndex>().Instance;
 
             Assert.Equal((ValidationStatus.Error, "Name has to be provided"), Check(page.ValidateName, ""));
             Assert.Equal((ValidationStatus.Error, "This name already exist"), Check(page.ValidateName, "aalborg utility"));
@@ -182,7 +179,7 @@ namespace TelnoTo.Client.Tests
         [Fact]
         public void ValidateUnc_NeedsADriveOrNetworkPathOutsideOtherProfiles()
         {
-            var page = RenderCustomers().Instance;
+            var page = RenderCustomers<CustomerIndex>().Instance;
 
             Assert.Equal((ValidationStatus.Error, "UNC path should have local or network path format."), Check(page.ValidateUnc, "customers/new"));
             Assert.Equal((ValidationStatus.Error, "UNC path has to be unique and must not be part of an existing profile."), Check(page.ValidateUnc, @"\\fs01\customers\aalborg\north"));

@@ -41,6 +41,9 @@ namespace TelnoTo.Client.Tests
         protected ProfileService Profiles => Services.GetRequiredService<ProfileService>();
         protected RegexService Regexes => Services.GetRequiredService<RegexService>();
 
+        protected static IElement Button(IRenderedComponent<IComponent> page, string text, string scope = "")
+            => page.FindAll($"{scope} button").Last(button => button.TextContent == text);
+
         // Events are awaited through the renderer, so that a render still running from a page's
         // load is finished before the event is handled.
         protected static Task Click(IElement element) => element.ClickAsync(new MouseEventArgs());
