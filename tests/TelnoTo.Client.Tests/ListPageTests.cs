@@ -23,6 +23,12 @@ namespace TelnoTo.Client.Tests
         private static AngleSharp.Dom.IElement Row(IRenderedComponent<IComponent> page, string text, string grid = "")
             => page.FindAll($"{grid} tbody tr").First(row => row.TextContent.Contains(text));
 
+        // A row's click handler is renewed on each render of its grid, and the pattern list renders
+        // again once its load ends, so the row is found and clicked in one step on the renderer's
+        // thread, where no such render can come in between.
+        private static Task ClickRow(IRenderedComponent<IComponent> page, string text, string grid = "")
+            => page.InvokeAsync(() => Click(Row(page, text, grid)));
+
         [Fact]
         public void Customers_ListsProfilesByName_WithDatabaseUploadServiceAndLogo()
         {
@@ -76,11 +82,11 @@ namespace TelnoTo.Client.Tests
             Assert.Contains("Aalborg Utility", page.Find(".profile-datagrid tr.table-active").TextContent);
             JSInterop.VerifyInvoke("SetProfileDataGridIndexOnListRegexView");
 
-            await Click(Row(page, "Bergen Utility", ".profile-datagrid"));
+            await ClickRow(page, "Bergen Utility", ".profile-datagrid");
             page.WaitForAssertion(() => Assert.Contains("Bergen sheets", page.Markup), Wait);
             Assert.DoesNotContain("Drawing file name", page.Markup);
 
-            await Click(Row(page, "Dresden Utility", ".profile-datagrid"));
+            await ClickRow(page, "Dresden Utility", ".profile-datagrid");
             page.WaitForAssertion(() => Assert.Contains("No regexes are found!", page.Markup), Wait);
         }
 
@@ -90,9 +96,8 @@ namespace TelnoTo.Client.Tests
             var page = Render<ListRegex>(parameters => parameters.Add(p => p.ProfileId, 1));
             page.WaitForAssertion(() => Assert.Contains("Drawing file name", page.Markup), Wait);
 
-            var row = Row(page, "Drawing file name", "table:not(.profile-datagrid)");
-            await Click(row);
-            await Choose(row.QuerySelector("input[type=checkbox]"), false);
+            await ClickRow(page, "Drawing file name", "table:not(.profile-datagrid)");
+            await Choose(Row(page, "Drawing file name", "table:not(.profile-datagrid)").QuerySelector("input[type=checkbox]"), false);
 
             var stored = await Eventually(() => Regexes.GetWithRegexFieldsAndReplacementRules(1), regex => !regex.IsActive);
             Assert.False(stored.IsActive);
@@ -111,7 +116,7 @@ namespace TelnoTo.Client.Tests
             await Click(Button(page, "Add"));
             Assert.Contains("read-only version", page.Find(".alert a").TextContent);
 
-            await Click(Row(page, "Drawing file name", "table:not(.profile-datagrid)"));
+            await ClickRow(page, "Drawing file name", "table:not(.profile-datagrid)");
             foreach (var action in new[] { "Edit", "Delete", "View Changes" })
             {
                 await Click(page.Find(".alert .close"));
