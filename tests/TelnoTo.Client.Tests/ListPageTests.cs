@@ -2,6 +2,7 @@ using Blazorise;
 using Blazorise.DataGrid;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using TelnoTo.Client.Models;
 using TelnoTo.Client.Pages;
@@ -43,6 +44,34 @@ namespace TelnoTo.Client.Tests
             Assert.StartsWith("http://localhost/storage/logos/geodata?", aalborg.QuerySelector("img").GetAttribute("src"));
             Assert.Contains("StabiEsbjerg", Row(page, "Esbjerg Utility").TextContent);
             Assert.Equal("", Row(page, "Bergen Utility").QuerySelector("img").GetAttribute("src"));
+        }
+
+        /// <summary>Fails every request as the token handler does when no access token can be had.</summary>
+        private class NoAccessToken(NavigationManager navigation) : HttpMessageHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+                => Task.FromException<HttpResponseMessage>(new AccessTokenNotAvailableException(navigation,
+                    new AccessTokenResult(AccessTokenResultStatus.RequiresRedirect, null, "authentication/login",
+                        new InteractiveRequestOptions { Interaction = InteractionType.GetToken, ReturnUrl = navigation.Uri }), null));
+        }
+
+        private void AssertSentToLogin<TPage>() where TPage : IComponent
+        {
+            var navigation = Services.GetRequiredService<NavigationManager>();
+            navigation.NavigateTo("http://localhost/");
+            Render<TPage>();
+            Assert.Equal("http://localhost/authentication/login", navigation.Uri);
+        }
+
+        [Fact]
+        public void PagesThatLoadData_WithoutAnAccessToken_SendTheUserToLogin()
+        {
+            Services.AddSingleton(services => new HttpClient(new NoAccessToken(services.GetRequiredService<NavigationManager>())) { BaseAddress = new Uri("http://localhost/") });
+
+            AssertSentToLogin<CustomerIndex>();
+            AssertSentToLogin<ListRegex>();
+            AssertSentToLogin<CreateRegex>();
+            AssertSentToLogin<EditRegex>();
         }
 
         [Fact]
@@ -103,6 +132,11 @@ namespace TelnoTo.Client.Tests
             Assert.False(stored.IsActive);
             Assert.Equal(new[] { "Drawing", "Revision" }, stored.RegexFields.Select(field => field.Name));
             Assert.Equal("^0+", stored.RegexFields.First().RegexReplacementRules.Single().OldValue);
+
+            // The box of a row other than the selected one changes that row's pattern.
+            await Choose(Row(page, "Area folder", "table:not(.profile-datagrid)").QuerySelector("input[type=checkbox]"), true);
+            Assert.True((await Eventually(() => Regexes.Get(2), regex => regex.IsActive)).IsActive);
+            Assert.False((await Regexes.Get(1)).IsActive);
         }
 
         [Fact]

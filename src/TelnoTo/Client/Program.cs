@@ -66,10 +66,10 @@ namespace TelnoTo.Client
             // The mapper is built once from this configuration and shared by every scoped service.
             builder.Services.AddSingleton(mapperConfig.CreateMapper());
 
-            WebAssemblyHost host = builder.Build();
-
-            // Loading bar is hooked up after Build so that it watches the intercepted HttpClient.
+            // Loading bar is hooked up on the builder before Build, so that the built host has it.
             builder.UseLoadingBar();
+
+            WebAssemblyHost host = builder.Build();
 
             // Blazorise providers are initialised on the built host's services, not the builder's.
             host.Services.UseBootstrapProviders()

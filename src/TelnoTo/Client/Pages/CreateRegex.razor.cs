@@ -4,6 +4,7 @@ using TelnoTo.Shared;
 using Blazorise;
 using Blazorise.DataGrid;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using System.Text.RegularExpressions;
 using Regex = System.Text.RegularExpressions.Regex;
 
@@ -36,13 +37,20 @@ namespace TelnoTo.Client.Pages
 
         protected async override Task OnInitializedAsync()
         {
-            Profile = await ProfileService.Get(ProfileId);
+            try
+            {
+                Profile = await ProfileService.Get(ProfileId);
 
-            // The field grid is only rendered once RegexFields is non-null.
-            regexModel.RegexFields = new List<RegexFieldModel>();
-            regexModel.ProfileId = ProfileId;
+                // The field grid is only rendered once RegexFields is non-null.
+                regexModel.RegexFields = new List<RegexFieldModel>();
+                regexModel.ProfileId = ProfileId;
 
-            MetadataFields = await RegexService.GetAllMetadataFields();
+                MetadataFields = await RegexService.GetAllMetadataFields();
+            }
+            catch (AccessTokenNotAvailableException exception)
+            {
+                exception.Redirect();
+            }
         }
 
         private string? GetPreview(RegexFieldModel regexField)

@@ -42,15 +42,15 @@ namespace TelnoTo.Client.Pages
         public string ErrorMessage { get; set; }
 
         /// <summary>
-        /// Logos and the storage base address are fetched before the try block, so a missing access
-        /// token there is not turned into a login redirect; only the profile load below is.
+        /// Logos, the storage base address and the profiles are all fetched inside the try block,
+        /// so a missing access token on any of them is turned into a login redirect.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            LogosUri = await ProfileService.GetAllLogos();
-            CustomerStorageUri = await ProfileService.GetCustomerStorageUri();
             try
             {
+                LogosUri = await ProfileService.GetAllLogos();
+                CustomerStorageUri = await ProfileService.GetCustomerStorageUri();
                 AllProfiles = await ProfileService.GetAll();
 
                 foreach (var profile in AllProfiles)

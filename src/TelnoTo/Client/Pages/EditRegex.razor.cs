@@ -5,6 +5,7 @@ using Blazorise;
 using Blazorise.DataGrid;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.JSInterop;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
@@ -57,9 +58,16 @@ namespace TelnoTo.Client.Pages
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            regexModel = await RegexService.GetWithRegexFieldsAndReplacementRules(RegexId);
-            MetadataFields = await RegexService.GetAllMetadataFields();
-            Profile = await ProfileService.Get(regexModel.ProfileId);
+            try
+            {
+                regexModel = await RegexService.GetWithRegexFieldsAndReplacementRules(RegexId);
+                MetadataFields = await RegexService.GetAllMetadataFields();
+                Profile = await ProfileService.Get(regexModel.ProfileId);
+            }
+            catch (AccessTokenNotAvailableException exception)
+            {
+                exception.Redirect();
+            }
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using Blazorise;
 using Blazorise.DataGrid;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.JSInterop;
 
@@ -55,8 +56,9 @@ namespace TelnoTo.Client.Pages
                 selectedProfile = value;
                 // Every assignment, including a row click in the profile grid, starts a reload of
                 // the regex list. The reload is not awaited here; the grid refreshes through the
-                // StateHasChanged call at the end of the reload. A null profile clears the list.
-                OnProfileSelectionChanged(value?.Id);
+                // StateHasChanged call at the end of the reload. A null profile clears the list. A
+                // failed reload is handed to the renderer as this component's error.
+                OnProfileSelectionChanged(value?.Id).ContinueWith(reload => DispatchExceptionAsync(reload.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
@@ -71,10 +73,17 @@ namespace TelnoTo.Client.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            AllProfiles = await ProfileService.GetAll();
-            // This is null when no profile has the route's id. SingleOrDefault throws if two
-            // profiles share that id.
-            SelectedProfile = AllProfiles.SingleOrDefault(p => p.Id == ProfileId);
+            try
+            {
+                AllProfiles = await ProfileService.GetAll();
+                // This is null when no profile has the route's id. SingleOrDefault throws if two
+                // profiles share that id.
+                SelectedProfile = AllProfiles.SingleOrDefault(p => p.Id == ProfileId);
+            }
+            catch (AccessTokenNotAvailableException exception)
+            {
+                exception.Redirect();
+            }
         }
 
         #region Render On Page
@@ -130,7 +139,12 @@ namespace TelnoTo.Client.Pages
             }
             else
             {
-                AllRegexes = await RegexService.GetAll(selectedProfileId.Value);
+                var regexes = await RegexService.GetAll(selectedProfileId.Value);
+                // A reload that a later selection has overtaken is dropped, so that it cannot
+                // replace the list of the profile selected now.
+                if (selectedProfile?.Id != selectedProfileId)
+                    return;
+                AllRegexes = regexes;
             }
 
             ResetComponents();
@@ -157,13 +171,13 @@ namespace TelnoTo.Client.Pages
         }
 
         /// <summary>
-        /// This writes the new flag to SelectedRegex, not to the row that holds the check box, and
-        /// then persists it through RegexService.Update.
+        /// This writes the new flag to the regex of the row that holds the check box, and then
+        /// persists it through RegexService.Update.
         /// </summary>
-        public async void IsActiveChanged(bool value)
+        public async void IsActiveChanged(RegexModel regex, bool value)
         {
-            SelectedRegex.IsActive = value;
-            await RegexService.Update(SelectedRegex);
+            regex.IsActive = value;
+            await RegexService.Update(regex);
         }
 
         /// <summary>
@@ -379,9 +393,9 @@ namespace TelnoTo.Client.Pages
                         {
                             cell.OpenComponent<Check<bool>>(0);
                             cell.AddAttribute(1, "Checked", context.IsActive);
-                            // The callback receives only the new checked value; IsActiveChanged
-                            // applies it to SelectedRegex.
-                            cell.AddAttribute(2, "CheckedChanged", EventCallback.Factory.Create<bool>(this, IsActiveChanged));
+                            // The callback receives only the new checked value, so the row's regex
+                            // is handed to IsActiveChanged with it.
+                            cell.AddAttribute(2, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => IsActiveChanged(context, value)));
                             cell.CloseComponent();
                         }));
                         columns.CloseComponent();

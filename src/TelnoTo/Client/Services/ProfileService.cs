@@ -158,22 +158,23 @@ namespace TelnoTo.Client.Services
 
         internal async Task<HashSet<string>> GetAllLogos()
         {
-            // Status code is not checked, and an exception message is then parsed as JSON; both
-            // cases make Deserialize throw.
+            // An error status throws, and a failed request hands on its own exception (a missing
+            // access token among them), so only a successful answer is parsed as JSON.
             string result = string.Empty;
 
             try
             {
                 using var responseMessage = await Http.GetAsync("Profiles/GetAllLogos");
+                responseMessage.EnsureSuccessStatusCode();
 
                 if (responseMessage.Content is not null)
                 {
                     result = await responseMessage.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                result = ex.Message;
+                throw;
             }
 
             return JsonSerializer.Deserialize<HashSet<string>>(result);
