@@ -162,19 +162,12 @@ namespace TelnoTo.Client.Services
             // access token among them), so only a successful answer is parsed as JSON.
             string result = string.Empty;
 
-            try
-            {
-                using var responseMessage = await Http.GetAsync("Profiles/GetAllLogos");
-                responseMessage.EnsureSuccessStatusCode();
+            using var responseMessage = await Http.GetAsync("Profiles/GetAllLogos");
+            responseMessage.EnsureSuccessStatusCode();
 
-                if (responseMessage.Content is not null)
-                {
-                    result = await responseMessage.Content.ReadAsStringAsync();
-                }
-            }
-            catch (Exception)
+            if (responseMessage.Content is not null)
             {
-                throw;
+                result = await responseMessage.Content.ReadAsStringAsync();
             }
 
             return JsonSerializer.Deserialize<HashSet<string>>(result);
