@@ -461,9 +461,7 @@ namespace TelnoTo.Client.Pages
         private void BuildRegexFieldGrid(RenderTreeBuilder builder)
         {
             builder.OpenComponent<DataGrid<RegexFieldModel>>(0);
-            // The cast fixes the attribute's value to the IEnumerable type the grid's Data
-            // parameter expects.
-            builder.AddAttribute(1, "Data", (IEnumerable<RegexFieldModel>)regexModel.RegexFields);
+            builder.AddAttribute(1, "Data", regexModel.RegexFields);
             builder.AddAttribute(2, "Editable", true);
             builder.AddAttribute(3, "EditMode", DataGridEditMode.Inline);
             // A page size of int.MaxValue puts every row on one page, so no paging controls
@@ -630,7 +628,7 @@ namespace TelnoTo.Client.Pages
             builder.OpenComponent<DataGrid<RegexReplacementRuleModel>>(0);
             // Only called when SelectedRegexField and its rule list are non-null, which the check
             // in BuildRegexForm ensures.
-            builder.AddAttribute(1, "Data", (IEnumerable<RegexReplacementRuleModel>)SelectedRegexField.RegexReplacementRules);
+            builder.AddAttribute(1, "Data", SelectedRegexField.RegexReplacementRules);
             builder.AddAttribute(2, "Editable", true);
             builder.AddAttribute(3, "EditMode", DataGridEditMode.Inline);
             builder.AddAttribute(4, "PageSize", int.MaxValue);

@@ -481,9 +481,8 @@ namespace TelnoTo.Client.Pages
 
         private void RenderFileSections(RenderTreeBuilder builder)
         {
-            var affected = FileListDTO.FilesAffectedByRegexes;
             RenderFilesCollapse(builder, 0, FirstCollapseVisible, () => FirstCollapseVisible = !FirstCollapseVisible,
-                "Files affected by Regexes", affected, Color.Info, 5, "white-space: pre-line",
+                "Files affected by Regexes", FileListDTO.FilesAffectedByRegexes, Color.Info, 5, "white-space: pre-line",
                 columns =>
                 {
                     columns.OpenComponent<DataGridColumn<RegexOutput>>(0);
@@ -511,15 +510,13 @@ namespace TelnoTo.Client.Pages
                 },
                 "No files are found!");
 
-            var notAffected = FileListDTO.FilesNotAffectedByRegexes;
             RenderFilesCollapse(builder, 10, SecondCollapseVisible, () => SecondCollapseVisible = !SecondCollapseVisible,
-                "Files not affected by Regexes", notAffected, Color.Info, 10, null,
+                "Files not affected by Regexes", FileListDTO.FilesNotAffectedByRegexes, Color.Info, 10, null,
                 columns => AddFileNameColumn(columns, FileListDTO?.FilesNotAffectedByRegexes),
                 "No files are found!");
 
-            var upToDate = FileListDTO.FilesUpToDate;
             RenderFilesCollapse(builder, 20, ThirdCollapseVisible, () => ThirdCollapseVisible = !ThirdCollapseVisible,
-                "Files up to date", upToDate, Color.Info, 10, null,
+                "Files up to date", FileListDTO.FilesUpToDate, Color.Info, 10, null,
                 columns => AddFileNameColumn(columns, FileListDTO?.FilesUpToDate),
                 "No file up to date are found!");
 
@@ -583,7 +580,7 @@ namespace TelnoTo.Client.Pages
                 collapse.AddAttribute(3, "ChildContent", (RenderFragment)(body =>
                 {
                     body.OpenComponent<DataGrid<RegexOutput>>(0);
-                    body.AddAttribute(1, "Data", (IEnumerable<RegexOutput>)files);
+                    body.AddAttribute(1, "Data", files);
                     body.AddAttribute(2, "PageSize", pageSize);
                     body.AddAttribute(3, "ShowPager", true);
                     body.AddAttribute(4, "Responsive", true);
