@@ -620,8 +620,8 @@ namespace TelnoTo.Client.Pages
         }
 
         /// <summary>
-        /// Grid of the selected field's replacement rules; XML-free inline editing like the fields
-        /// grid, with changes held in memory until Save.
+        /// Grid of the selected field's replacement rules; inline editing like the fields grid,
+        /// with changes held in memory until Save.
         /// </summary>
         private void BuildReplacementRuleGrid(RenderTreeBuilder builder)
         {

@@ -27,7 +27,7 @@ namespace TelnoTo.Client.Pages
 
         [Inject] private IWebAssemblyHostEnvironment Env { get; set; }
 
-        #region Public Properties//
+        #region Public Properties
 
         [Parameter] public int ProfileId { get; set; }
         [Inject] public NavigationManager NavigationManager { get; set; }

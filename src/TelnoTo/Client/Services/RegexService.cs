@@ -106,9 +106,9 @@ namespace TelnoTo.Client.Services
             return await Http.GetFromJsonAsync<List<RegexModel>>($"Regexes?profileId={profileId}");
         }
 
-        internal async Task<List<TelnoTo.Shared.MetadataField>> GetAllMetadataFields()
+        internal async Task<List<MetadataField>> GetAllMetadataFields()
         {
-            return await Http.GetFromJsonAsync<List<TelnoTo.Shared.MetadataField>>($"RegexFields/MetadataFields");
+            return await Http.GetFromJsonAsync<List<MetadataField>>("RegexFields/MetadataFields");
         }
     }
 }
