@@ -69,11 +69,8 @@ namespace TelnoTo.Server
             {
                 lock (gate)
                 {
-                    var fields = regex.RegexFields;
-                    regex.RegexFields = null;
                     regex.Id = 0;
-                    Store.Save(store.Regexes, regex);
-                    store.SaveFields(regex.Id, fields);
+                    store.SaveRegex(regex);
                 }
                 return Results.Created($"/Regexes/{regex.Id}", regex);
             });
@@ -84,11 +81,8 @@ namespace TelnoTo.Server
                 {
                     if (!store.Regexes.Any(r => r.Id == id))
                         return Results.NotFound();
-                    var fields = regex.RegexFields;
                     regex.Id = id;
-                    regex.RegexFields = null;
-                    Store.Save(store.Regexes, regex);
-                    store.SaveFields(id, fields);
+                    store.SaveRegex(regex);
                 }
                 return Results.NoContent();
             });

@@ -14,15 +14,19 @@ namespace TelnoTo.Server
         public List<RegexReplacementRule> RegexReplacementRules { get; set; } = new();
 
         /// <summary>
-        /// Adds the new fields and rules (Id 0) of a pattern and updates the known ones; a null list
-        /// leaves what is stored as it is.
+        /// Stores a pattern without its fields, then adds its new fields and rules (Id 0) and updates
+        /// the known ones; a null field list leaves the stored fields as they are.
         /// </summary>
-        public void SaveFields(int regexId, IEnumerable<RegexField> fields)
+        public void SaveRegex(Regex regex)
         {
+            var fields = regex.RegexFields;
+            regex.RegexFields = null;
+            Save(Regexes, regex);
+
             foreach (var field in fields ?? Enumerable.Empty<RegexField>())
             {
                 var rules = field.RegexReplacementRules;
-                field.RegexId = regexId;
+                field.RegexId = regex.Id;
                 field.RegexReplacementRules = null;
                 Save(RegexFields, field);
 
